@@ -329,9 +329,7 @@ namespace IS.Platform.Smev.Common
                         return;
                     }
 
-                    // The exception names Status as the parameter even though Version failed, so
-                    // the message text is the reliable indicator.
-                    throw new ArgumentOutOfRangeException(nameof(Status),
+                    throw new ArgumentOutOfRangeException(nameof(Version),
                         "Значение свойства PaymentDetails.Version не входит в список допустимых значений");
                 }
 
@@ -812,9 +810,7 @@ namespace IS.Platform.Smev.Common
                 get { return _view; }
                 set
                 {
-                    // The error name passed here is "AddressType.Member", not the property name
-                    // View.
-                    ValidateHelper.ValidateStringField("AddressType.Member", value, 1, 255, true, false);
+                    ValidateHelper.ValidateStringField("AddressType.View", value, 1, 255, true, false);
                     _view = value;
                 }
             }
@@ -1148,8 +1144,7 @@ namespace IS.Platform.Smev.Common
                 get { return _number; }
                 set
                 {
-                    // The error reports the class name PersonalAccount, not Number.
-                    ValidateHelper.ValidateStringField(nameof(PersonalAccount), value, 1, 255, true, false);
+                    ValidateHelper.ValidateStringField("PersonalAccount.Number", value, 1, 255, true, false);
                     _number = value;
                 }
             }

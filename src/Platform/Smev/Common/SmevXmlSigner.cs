@@ -131,7 +131,7 @@ namespace IS.Platform.Smev.Common
             try
             {
                 xmlDocument.PreserveWhitespace = true;
-                SignedXmlWithId signedXml = new SignedXmlWithId(xmlDocument);
+                SmevSignedXml signedXml = new SmevSignedXml(xmlDocument);
                 signedXml.SigningKey = certificate.PrivateKey;
 
                 foreach (String reference in references)

@@ -247,10 +247,9 @@ namespace IS.Platform.Smev.Common
             }
             finally
             {
-                // The flag is set back to 0 before the streams are closed. If a close below
-                // throws, the next caller still gets in.
+                // The flag is set back to 0 before the response stream is closed. If the close
+                // below throws, the next caller still gets in.
                 Interlocked.Exchange(ref usingResource, 0);
-                if (myReq != null) myReq.GetRequestStream().Close(); // закрытие стрима
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
 
@@ -465,10 +464,9 @@ namespace IS.Platform.Smev.Common
             }
             finally
             {
-                // The flag is set back to 0 before the streams are closed, for the same reason as
-                // in SendMTOMRequest.
+                // The flag is set back to 0 before the response stream is closed, for the same
+                // reason as in SendMTOMRequest.
                 Interlocked.Exchange(ref usingResource, 0);
-                if (myReq != null) myReq.GetRequestStream().Close(); // закрытие стрима
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
 
@@ -591,7 +589,6 @@ namespace IS.Platform.Smev.Common
             }
             finally
             {
-                if (myReq != null) myReq.GetRequestStream().Close(); // закрытие стрима
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
 
@@ -749,7 +746,6 @@ namespace IS.Platform.Smev.Common
             }
             finally
             {
-                if (myReq != null) myReq.GetRequestStream().Close(); // закрытие стрима
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
 
@@ -842,11 +838,14 @@ namespace IS.Platform.Smev.Common
                     }
                 }
 
-                //запись данных запроса
-                // запись в поток запроса переданного сообщения
-                var writer = new StreamWriter(myReq.GetRequestStream());
-                writer.WriteLine(request);
-                writer.Close();
+                //запись данных запроса (у GET тела нет)
+                if (method != WebRequestMethodEnum.GET)
+                {
+                    // запись в поток запроса переданного сообщения
+                    var writer = new StreamWriter(myReq.GetRequestStream());
+                    writer.Write(request);
+                    writer.Close();
+                }
 
                 // The method name goes in front of the log name. Example: POST and "Order" give
                 // "POST_Order".
@@ -885,7 +884,6 @@ namespace IS.Platform.Smev.Common
             }
             finally
             {
-                if (myReq != null) myReq.GetRequestStream().Close(); // закрытие стрима
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
 

@@ -131,9 +131,9 @@ namespace IS.Platform.Smev.Common.Rest
         {
             get
             {
-                // ExpiresIn is added as milliseconds; e.g. expires_in 3600 gives an expiry 3.6
-                // seconds after Issued.
-                return Issued.AddMilliseconds(ExpiresIn);
+                // ExpiresIn is added as seconds; e.g. expires_in 3600 gives an expiry an hour
+                // after Issued.
+                return Issued.AddSeconds(ExpiresIn);
             }
         }
 
@@ -235,17 +235,12 @@ namespace IS.Platform.Smev.Common.Rest
         {
             try
             {
-                var userInfo = new
+                var userInfo = String.Format("username={0}&password={1}&grant_type={2}",
+                    Uri.EscapeDataString(configuration.UserName),
+                    Uri.EscapeDataString(configuration.Password),
+                    getGrantTypeName(configuration.AuthenticationType));
 
-                {
-                    username = configuration.UserName,
-                    password = configuration.Password,
-                    grant_type = getGrantTypeName(configuration.AuthenticationType)
-                };
-
-                // The body is serialised to JSON even though the content type is declared as
-                // URL-encoded.
-                var responce = WebRequestHelper.SendWebRequest(configuration.Uri + configuration.AuthenticationMethod, JsonConvert.SerializeObject(userInfo), "GetToken", configuration.Timeout
+                var responce = WebRequestHelper.SendWebRequest(configuration.Uri + configuration.AuthenticationMethod, userInfo, "GetToken", configuration.Timeout
                     , WebRequestContentType.UrlEncoded, WebRequestMethodEnum.POST, configuration.LogPath);
 
                 var token = JsonConvert.DeserializeObject<RestToken>(responce);

@@ -1,0 +1,9 @@
+namespace IS.DaldeNia.Platform.Core.Configuration.SMEVService
+{
+    /// <summary>
+    /// Настройки сервиса СМЭВ.
+    /// </summary>
+    public class BaseSMEVServiceConfiguration
+    {
+    }
+}

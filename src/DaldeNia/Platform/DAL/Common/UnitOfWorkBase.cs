@@ -1,0 +1,9 @@
+namespace IS.DaldeNia.Platform.DAL.Common
+{
+    /// <summary>
+    /// Базовый класс единицы работы с базой данных.
+    /// </summary>
+    public abstract class UnitOfWorkBase
+    {
+    }
+}
