@@ -28,7 +28,9 @@ namespace IS.Platform.Smev.Common.Tests
         public readonly string Url;
         public readonly List<Received> Requests = new List<Received>();
 
-        public TestServer(Action<HttpListenerResponse> respond)
+        public TestServer(Action<HttpListenerResponse> respond) : this((request, response) => respond(response)) { }
+
+        public TestServer(Action<Received, HttpListenerResponse> respond)
         {
             Url = "http://127.0.0.1:" + FreePort() + "/";
             listener.Prefixes.Add(Url);
@@ -42,18 +44,19 @@ namespace IS.Platform.Smev.Common.Tests
                         var context = listener.GetContext();
                         var body = new MemoryStream();
                         context.Request.InputStream.CopyTo(body);
+                        var received = new Received
+                        {
+                            Method = context.Request.HttpMethod,
+                            Path = context.Request.Url.AbsolutePath,
+                            ContentType = context.Request.ContentType,
+                            Headers = context.Request.Headers,
+                            Body = body.ToArray()
+                        };
                         lock (Requests)
-                            Requests.Add(new Received
-                            {
-                                Method = context.Request.HttpMethod,
-                                Path = context.Request.Url.AbsolutePath,
-                                ContentType = context.Request.ContentType,
-                                Headers = context.Request.Headers,
-                                Body = body.ToArray()
-                            });
+                            Requests.Add(received);
                         try
                         {
-                            respond(context.Response);
+                            respond(received, context.Response);
                             context.Response.Close();
                         }
                         catch (Exception) { }
