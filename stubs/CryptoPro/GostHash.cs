@@ -42,7 +42,7 @@ namespace CryptoPro.Sharpei
     /// </summary>
     public class Gost3411 : GostHash
     {
-        public Gost3411() : base(new Gost3411Digest(Org.BouncyCastle.Crypto.Engines.Gost28147Engine.GetSBox("D-A"))) { }
+        public Gost3411() : base(new Gost3411Digest()) { }
     }
 
     /// <summary>
