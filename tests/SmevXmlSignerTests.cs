@@ -135,10 +135,11 @@ namespace IS.Platform.Smev.Common.Tests
         }
 
         [Fact]
-        public void CheckSignature_FalseOnChangedDocument()
+        public void CheckSignature_FalseOnChangedOrUnsignedDocument()
         {
             var signed = SmevXmlSigner.SignXml(Envelope(), certificate);
             Assert.False(SmevXmlSigner.CheckSignature(Load(signed.Replace("7701234567", "7701234568"))));
+            Assert.False(SmevXmlSigner.CheckSignature(Load("<GetDebt xmlns=\"urn:test\"><Inn>7701234567</Inn></GetDebt>")));
         }
 
         [Fact]

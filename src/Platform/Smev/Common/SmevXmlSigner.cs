@@ -389,7 +389,10 @@ namespace IS.Platform.Smev.Common
             try
             {
                 XmlNodeList nodes = doc.GetElementsByTagName("Security", WSSecurityWSSENamespaceUrl);
-                
+                // Документ без заголовка WS-Security не подписан.
+                if (nodes.Count == 0)
+                    return false;
+
                 for (int i = 0; i < nodes.Count; i++)
                 {
                     SmevSignedXml signature = new SmevSignedXml(doc);
