@@ -74,6 +74,11 @@ namespace IS.Platform.Smev.Common.Tests
             var broken = Encoding.UTF8.GetBytes("not a zip archive");
             Assert.Equal("Ошибка при разархивации данных.", Assert.Throws<ApplicationException>(() => ZipMethods.Extract(broken)).Message);
             Assert.Equal("Ошибка при разархивации данных в байты.", Assert.Throws<Exception>(() => ZipMethods.Decompress(broken)).Message);
+
+            var damaged = ZipMethods.Compress(new List<byte[]> { Encoding.UTF8.GetBytes("содержимое записи архива") }, new List<string> { "a.txt" });
+            damaged[14] ^= 0xFF; // CRC-32 в локальном заголовке первой записи
+            Assert.Throws<ApplicationException>(() => ZipMethods.Extract(damaged));
+
             Assert.Throws<ApplicationException>(() => ZipMethods.Compress(new List<string> { Path.Combine(folder, "missing.txt") }, Path.Combine(folder, "x.zip")));
             Assert.Throws<ApplicationException>(() => ZipMethods.Compress(new List<byte[]> { new byte[1] }, new List<string>()));
         }

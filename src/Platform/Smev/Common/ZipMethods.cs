@@ -24,9 +24,10 @@ namespace IS.Platform.Smev.Common
                 // The archive reads from the caller's stream, which the caller still has to
                 // dispose.
                 var zf = new ZipFile(zipStream);
-                // A failed archive test makes TestArchive throw, so a damaged archive is rejected
-                // before any entry is read.
-                zf.TestArchive(true);
+                // TestArchive answers false for a damaged archive, which is rejected before any
+                // entry is read.
+                if (!zf.TestArchive(true))
+                    throw new ApplicationException("Архив повреждён.");
 
                 var streams = new Dictionary<string, MemoryStream>();
 
@@ -39,7 +40,7 @@ namespace IS.Platform.Smev.Common
                     var buffer = new byte[4096];
                     var ms = new MemoryStream();
                     // The stream is registered before copying so that a failed copy can remove its
-                    // key again; such entries are silently left out of the result.
+                    // key again before the error is rethrown.
                     streams.Add(name, ms);
                     try
                     {
@@ -50,6 +51,7 @@ namespace IS.Platform.Smev.Common
                     catch
                     {
                         streams.Remove(name);
+                        throw;
                     }
                 }
                 return streams;
