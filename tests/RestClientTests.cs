@@ -46,6 +46,13 @@ namespace IS.Platform.Smev.Common.Tests
                 Assert.Equal("{\"a\":1}", service.Requests[1].Text);
                 Assert.Equal(3, service.Requests.Count);
             }
+
+            using (var other = Service("b-7"))
+            {
+                Client(other, RestAuthenticationTypeEnum.GrantTypePassword).Post("charges", "{}", "Charges");
+                Assert.Equal("/token", other.Requests[0].Path);
+                Assert.Equal("Bearer b-7", other.Requests[1].Headers["Authorization"]);
+            }
         }
 
         [Fact]

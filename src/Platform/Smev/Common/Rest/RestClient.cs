@@ -174,10 +174,9 @@ namespace IS.Platform.Smev.Common.Rest
     public class RestClient
     {
         /// <summary>
-        /// The token is static, so all RestClient instances in the process share it, even those
-        /// with different URIs or users.
+        /// Токен этого клиента: у каждого экземпляра свои адрес и пользователь.
         /// </summary>
-        static RestToken token { get; set; }
+        RestToken token { get; set; }
 
         private RestClientConfiguration configuration { get; set; }
 
