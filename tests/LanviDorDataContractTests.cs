@@ -8,14 +8,14 @@ namespace IS.Platform.Smev.Common.Tests
 {
     public class LanviDorDataContractTests
     {
-        private static ChargeModel RoundTrip(ChargeModel charge)
+        private static T RoundTrip<T>(T value)
         {
-            var serializer = new DataContractSerializer(typeof(ChargeModel));
+            var serializer = new DataContractSerializer(typeof(T));
             using (var stream = new MemoryStream())
             {
-                serializer.WriteObject(stream, charge);
+                serializer.WriteObject(stream, value);
                 stream.Position = 0;
-                return (ChargeModel)serializer.ReadObject(stream);
+                return (T)serializer.ReadObject(stream);
             }
         }
 
@@ -54,6 +54,24 @@ namespace IS.Platform.Smev.Common.Tests
                 RoundTrip(Charge(new JuridicalPersonIdentifier { Inn = "7701234567", Kpp = "770101001" })).PayerIdentifier).Inn);
             Assert.Equal("770123456789", Assert.IsType<IndividualEntrepreneurPersonIdentifier>(
                 RoundTrip(Charge(new IndividualEntrepreneurPersonIdentifier { Inn = "770123456789" })).PayerIdentifier).Inn);
+        }
+
+        [Fact]
+        public void Organization_RoundTripsAddressesContactsAndAccounts()
+        {
+            var copy = RoundTrip(new OrganizationType
+            {
+                Name = "ООО Ромашка",
+                Inn = "7701234567",
+                Kpp = "770101001",
+                Addresses = new[] { new AddressType { AddressKind = "0", View = "г. Москва, ул. Тверская, 1" } },
+                Contacts = new[] { new ContactType { Kind = "Work phone", Value = "+7 495 123-45-67" } },
+                Account = new[] { new AccountType { AccountNumber = "40101810045250010041", NameNesting = "Доходы", Sort = "Profitable" } }
+            });
+
+            Assert.Equal("г. Москва, ул. Тверская, 1", copy.Addresses[0].View);
+            Assert.Equal("+7 495 123-45-67", copy.Contacts[0].Value);
+            Assert.Equal("40101810045250010041", copy.Account[0].AccountNumber);
         }
 
         [Fact]

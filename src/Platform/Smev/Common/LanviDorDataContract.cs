@@ -753,19 +753,19 @@ namespace IS.Platform.Smev.Common
             /// Перечень адресов организации (математическая операция OR)
             /// </summary>
             [DataMember(EmitDefaultValue = false)]
-            private AddressType[] Addresses { get; set; }
+            public AddressType[] Addresses { get; set; }
 
             /// <summary>
             /// Перечень контактов организации (математическая операция OR)
             /// </summary>
             [DataMember(EmitDefaultValue = false)]
-            private ContactType[] Contacts { get; set; }
+            public ContactType[] Contacts { get; set; }
 
             /// <summary>
             /// Перечень счетов организации (математическая операция OR)
             /// </summary>
             [DataMember]
-            private AccountType[] Account { get; set; }
+            public AccountType[] Account { get; set; }
         }
 
         [DataContract]
@@ -989,8 +989,8 @@ namespace IS.Platform.Smev.Common
                 get { return _subAccountNumber; }
                 set
                 {
-                    // Optional, but when given it must be exactly 20 characters.
-                    ValidateHelper.ValidateStringField(nameof(SubAccountNumber), value, 0, 20, false, true);
+                    // Optional, but when given it must be at most 20 characters (11 in the treasury).
+                    ValidateHelper.ValidateStringField(nameof(SubAccountNumber), value, 0, 20, false, false);
                     _subAccountNumber = value;
                 }
             }
@@ -1102,13 +1102,13 @@ namespace IS.Platform.Smev.Common
             /// Адрес
             /// </summary>
             [DataMember]
-            private AddressType Address { get; set; }
+            public AddressType Address { get; set; }
 
             /// <summary>
             /// Перечень контактов (математическая операция OR)
             /// </summary>
             [DataMember]
-            private ContactType[] Contacts { get; set; }
+            public ContactType[] Contacts { get; set; }
         }
 
         [DataContract]
@@ -1153,7 +1153,7 @@ namespace IS.Platform.Smev.Common
             /// Номер лицевого счета организации во внутренней структуре ГАИС или КАЗНА
             /// </summary>
             [DataMember(EmitDefaultValue = false)]
-            private PersonalAccount InternalAccount { get; set; }
+            public PersonalAccount InternalAccount { get; set; }
 
         }
 
