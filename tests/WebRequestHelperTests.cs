@@ -104,7 +104,7 @@ namespace IS.Platform.Smev.Common.Tests
                 Assert.StartsWith("Multipart/Related; boundary = b1;", received.ContentType);
                 Assert.Equal("urn:Send", received.Headers["SOAPAction"]);
                 var expected = Encoding.UTF8.GetBytes(request).Concat(new byte[] { 0, 1, 2, 255 })
-                    .Concat(Encoding.UTF8.GetBytes(Environment.NewLine + "--b1"));
+                    .Concat(Encoding.UTF8.GetBytes(Environment.NewLine + "--b1--"));
                 Assert.Equal(expected, received.Body);
                 Assert.Contains(DatedLogFiles(), f => f.EndsWith("_Send_urnSend_MTOM.out.xml"));
             }
@@ -155,8 +155,16 @@ namespace IS.Platform.Smev.Common.Tests
                 Assert.Contains("Истек тайм-аут отправки запроса", ex.Message);
             }
 
-            Assert.Null(WebRequestHelper.SendRequest(server, database, login, password,
-                "http://127.0.0.1:" + TestServer.FreePort() + "/", "urn:Get", "<request/>", "Get"));
+            var refused = "http://127.0.0.1:" + TestServer.FreePort() + "/";
+            foreach (var send in new Func<string>[]
+            {
+                () => WebRequestHelper.SendRequest(server, database, login, password, refused, "urn:Get", "<request/>", "Get"),
+                () => WebRequestHelper.SendMTOMRequest(server, database, login, password, refused, "urn:Get", "<request/>", "Get", "b1", "<root>", new byte[1]),
+                () => WebRequestHelper.SendRequestOld(refused, "urn:Get", "<request/>"),
+                () => WebRequestHelper.SendPostRequest(refused, "{}", "application/json", "Post"),
+                () => WebRequestHelper.SendWebRequest(refused, "{}", "Post", 5000, WebRequestContentType.Json, WebRequestMethodEnum.POST, null)
+            })
+                Assert.StartsWith("Произошла сетевая ошибка при отправке сообщения", Assert.Throws<ApplicationException>(send).Message);
         }
     }
 }

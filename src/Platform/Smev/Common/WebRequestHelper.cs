@@ -81,8 +81,8 @@ namespace IS.Platform.Smev.Common
                 myReq.GetRequestStream().Write(attachment, 0, attachment.Length); // запись запроса
 
                 // Closing boundary after the attachment bytes. With boundaryMarker "b1" this
-                // writes a newline followed by "--b1".
-                byte[] ending = Encoding.UTF8.GetBytes(Environment.NewLine + "--" + boundaryMarker);
+                // writes a newline followed by "--b1--".
+                byte[] ending = Encoding.UTF8.GetBytes(Environment.NewLine + "--" + boundaryMarker + "--");
                 myReq.GetRequestStream().Write(ending, 0, ending.Length);
 
                 // запись содержимого стрима в запрос
@@ -92,7 +92,7 @@ namespace IS.Platform.Smev.Common
                 // The file log gets the attachment as Base64 text instead of raw bytes, so the
                 // saved request can be read as text. The bytes already sent are not affected.
                 request += Convert.ToBase64String(attachment);
-                request += Environment.NewLine + "--" + boundaryMarker;
+                request += Environment.NewLine + "--" + boundaryMarker + "--";
 
                 // Stays empty if the database insert fails, and the log file name then starts with
                 // "_".
@@ -194,7 +194,7 @@ namespace IS.Platform.Smev.Common
                 }
 
                 // Only a ProtocolError comes with an HTTP response to read. Any other WebException
-                // status leaves the catch without a throw, and the method returns null.
+                // status is reported with the message built above.
                 if (e.Status == WebExceptionStatus.ProtocolError)
                 {
                     var httpWebResponse = (HttpWebResponse) e.Response;
@@ -236,9 +236,9 @@ namespace IS.Platform.Smev.Common
                     {
                         SaveMessage(true, message, typeQuery + "_" + soapAction, logPath, isSaveLog, false);
                     }
-
-                    throw new ApplicationException(message);
                 }
+
+                throw new ApplicationException(message);
             }
             catch (Exception ne)
             {
@@ -252,10 +252,6 @@ namespace IS.Platform.Smev.Common
                 Interlocked.Exchange(ref usingResource, 0);
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
-
-            // Reached only when a WebException is neither a timeout nor a protocol error. Callers
-            // must handle a null result.
-            return null;
         }
 
         /// <summary>
@@ -453,9 +449,9 @@ namespace IS.Platform.Smev.Common
                     {
                         SaveMessage(true, message, typeQuery + "_" + soapAction, logPath, isSaveLog, false);
                     }
-
-                    throw new ApplicationException(message);
                 }
+
+                throw new ApplicationException(message);
             }
             catch (Exception ne)
             {
@@ -469,10 +465,6 @@ namespace IS.Platform.Smev.Common
                 Interlocked.Exchange(ref usingResource, 0);
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
-
-            // Reached only when a WebException is neither a timeout nor a protocol error. Callers
-            // must handle a null result.
-            return null;
         }
 
         /// <summary>
@@ -539,8 +531,8 @@ namespace IS.Platform.Smev.Common
                 string message = string.Empty;
                 message += "Произошла сетевая ошибка при отправке сообщения: " + e.Message + Environment.NewLine;
 
-                // No timeout branch here. A timeout or any other non-protocol error gives a null
-                // result.
+                // No timeout branch here. A timeout or any other non-protocol error is reported
+                // with the message built above.
                 if (e.Status == WebExceptionStatus.ProtocolError)
                 {
                     var httpWebResponse = (HttpWebResponse)e.Response;
@@ -578,9 +570,9 @@ namespace IS.Platform.Smev.Common
                     {
                         SaveMessage(true, message, soapAction, logPath, isSaveLog, false);
                     }
-                    
-                    throw new ApplicationException(message);
                 }
+
+                throw new ApplicationException(message);
             }
             catch (Exception ne)
             {
@@ -591,9 +583,6 @@ namespace IS.Platform.Smev.Common
             {
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
-
-            // Reached only when a WebException is not a protocol error.
-            return null;
         }
 
         /// <summary>
@@ -735,9 +724,9 @@ namespace IS.Platform.Smev.Common
                     {
                         SaveMessage(true, message, typeQuery, logPath, isSaveLog, false);
                     }
-
-                    throw new ApplicationException(message);
                 }
+
+                throw new ApplicationException(message);
             }
             catch (Exception ne)
             {
@@ -748,9 +737,6 @@ namespace IS.Platform.Smev.Common
             {
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
-
-            // Reached only when a WebException is neither a timeout nor a protocol error.
-            return null;
         }
 
         /// <summary>
@@ -790,10 +776,10 @@ namespace IS.Platform.Smev.Common
                 {
                     SaveMessage(true, message, typeQuery, logPath, isSaveLog, false);
                 }
-
-                // Reached only when reading the error body threw a WebException.
-                throw new ApplicationException(message);
             }
+
+            // Reached when reading the error body threw a WebException, or for any other status.
+            throw new ApplicationException(message);
         }
 
         /// <summary>
@@ -873,8 +859,7 @@ namespace IS.Platform.Smev.Common
             }
             catch (WebException e)
             {
-                // processWebException always throws for a timeout or a protocol error. For other
-                // statuses it returns, and the method returns null.
+                // processWebException always throws.
                 processWebException(e, typeQuery, logPath, isSaveLog);
             }
             catch (Exception ne)
@@ -887,7 +872,7 @@ namespace IS.Platform.Smev.Common
                 if (wResp != null) wResp.GetResponseStream().Close(); // закрытие стрима
             }
 
-            // Reached only for a WebException that processWebException does not rethrow.
+            // Not reached: processWebException always throws.
             return null;
         }
 
