@@ -90,8 +90,8 @@ namespace IS.Platform.Smev.Common
                     {
                         xmlReference.DigestMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr3411";
                     }
-                    XmlDsigExcC14NTransform c14tTransform = new XmlDsigExcC14NTransform();
-                    xmlReference.AddTransform(c14tTransform);
+                    XmlDsigExcC14NTransform c14nTransform = new XmlDsigExcC14NTransform();
+                    xmlReference.AddTransform(c14nTransform);
 
                     XmlDsigSmevTransform smevTransform = new XmlDsigSmevTransform();
                     xmlReference.AddTransform(smevTransform);
@@ -139,8 +139,8 @@ namespace IS.Platform.Smev.Common
                     Reference xmlReference = new Reference();
                     xmlReference.Uri = "#" + reference;
                     xmlReference.DigestMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr3411";
-                    XmlDsigExcC14NTransform c14tTransform = new XmlDsigExcC14NTransform();
-                    xmlReference.AddTransform(c14tTransform);
+                    XmlDsigExcC14NTransform c14nTransform = new XmlDsigExcC14NTransform();
+                    xmlReference.AddTransform(c14nTransform);
                     signedXml.AddReference(xmlReference);
                 }
 
@@ -169,24 +169,24 @@ namespace IS.Platform.Smev.Common
 
             public override XmlElement GetIdElement(XmlDocument document, string idValue)
             {
-                var xmlElem1 = base.GetIdElement(document, idValue);
+                var element = base.GetIdElement(document, idValue);
 
-                if (xmlElem1 == null)
+                if (element == null)
                 {
                     var nsm = new XmlNamespaceManager(document.NameTable);
                     nsm.AddNamespace("wsu", WSSecurityWSUNamespaceUrl);
-                    xmlElem1 = document.SelectSingleNode("//*[@wsu:Id='" + idValue + "']", nsm) as XmlElement;
+                    element = document.SelectSingleNode("//*[@wsu:Id='" + idValue + "']", nsm) as XmlElement;
                 }
 
-                if (xmlElem1 == null)
+                if (element == null)
                 {
                     // проверяется сертификат во втором формате!!!
                     var nsm = new XmlNamespaceManager(document.NameTable);
                     nsm.AddNamespace("u", WSSecurityWSUNamespaceUrl);
-                    xmlElem1 = document.SelectSingleNode("//*[@u:Id='" + idValue + "']", nsm) as XmlElement;
+                    element = document.SelectSingleNode("//*[@u:Id='" + idValue + "']", nsm) as XmlElement;
                 }
 
-                return xmlElem1;
+                return element;
             }
 
             private void BuildDigestedReferences()
@@ -298,12 +298,12 @@ namespace IS.Platform.Smev.Common
 
                 if (hasHeader)
                 {
-                    Reference reference1 = new Reference();
-                    reference1.Uri = "#header";
-                    reference1.DigestMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr3411";
+                    Reference headerReference = new Reference();
+                    headerReference.Uri = "#header";
+                    headerReference.DigestMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr3411";
                     XmlDsigExcC14NTransform excC14N = new XmlDsigExcC14NTransform();
-                    reference1.AddTransform(excC14N);
-                    signedXml.AddReference(reference1);
+                    headerReference.AddTransform(excC14N);
+                    signedXml.AddReference(headerReference);
                 }
 
                 signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
@@ -398,9 +398,9 @@ namespace IS.Platform.Smev.Common
                     SmevSignedXml signature = new SmevSignedXml(doc);
 
                     X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(((XmlElement)nodes[i]).GetElementsByTagName("BinarySecurityToken", WSSecurityWSSENamespaceUrl)[0].InnerText));
-                    XmlNode struct1 = ((XmlElement)nodes[i]).GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0];
+                    XmlNode signatureNode = ((XmlElement)nodes[i]).GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0];
 
-                    signature.LoadXml((XmlElement)struct1);
+                    signature.LoadXml((XmlElement)signatureNode);
                     if (!signature.CheckSignature(certificate, false))
                         return false;
                 }
