@@ -206,7 +206,7 @@ namespace IS.Platform.Smev.Common
                 }
                 if (SignedInfo.SignatureMethod == null)
                 {
-                    SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#gostr34102001-gostr3411";
+                    SignedInfo.SignatureMethod = Gost2001;
                 }
                 var signatureDescription = CryptoConfig.CreateFromName(SignedInfo.SignatureMethod) as SignatureDescription;
                 if (signatureDescription == null)
