@@ -599,10 +599,9 @@ namespace IS.Platform.Smev.Common
                 get { return _payerIdentifier; }
                 set
                 {
-                    // The value must be 12 to 25 characters. The setter runs only after that check
-                    // passes, so value is non-null when ToString is called.
+                    // The value must be 12 to 25 characters.
                     ValidateHelper.ValidateStringField(nameof(PayerIdentifier), value, 12, 25, true, false);
-                    _payerIdentifier = value.ToString();
+                    _payerIdentifier = value;
                 }
             }
 
